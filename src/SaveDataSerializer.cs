@@ -72,8 +72,8 @@ namespace SaveData
         static SaveDataSerializer() {
             knownTypes = new Dictionary<Type, int>(30)
             {
-                { typeof(Campaign), 2 },
-                { typeof(General), 2 },
+                { typeof(Campaign), 0 },
+                { typeof(General), 1 },
                 { typeof(SaveFile), 2 },
                 { typeof(Vector3), 3 },
                 { typeof(Item), 4 },
