@@ -27,17 +27,15 @@ namespace SaveData
                         // caller-supplied instance is filled in place and is not noted a second
                         // time.
                         if ((obj == null)) {
-                            Cell newObj = new Cell();
-                            ProtoBuf.ProtoReader.NoteObject(newObj, source);
-                            obj = newObj;
+                            obj = new Cell();
+                            ProtoBuf.ProtoReader.NoteObject(obj, source);
                         }
                         obj.x = source.ReadInt32();
                         break;
                     case 2:
                         if ((obj == null)) {
-                            Cell newObj1 = new Cell();
-                            ProtoBuf.ProtoReader.NoteObject(newObj1, source);
-                            obj = newObj1;
+                            obj = new Cell();
+                            ProtoBuf.ProtoReader.NoteObject(obj, source);
                         }
                         obj.y = source.ReadInt32();
                         break;
@@ -46,9 +44,8 @@ namespace SaveData
                         // never null once any field has been seen, even if none of its fields were
                         // known.
                         if ((obj == null)) {
-                            Cell newObj2 = new Cell();
-                            ProtoBuf.ProtoReader.NoteObject(newObj2, source);
-                            obj = newObj2;
+                            obj = new Cell();
+                            ProtoBuf.ProtoReader.NoteObject(obj, source);
                         }
                         source.SkipField();
                         break;
@@ -57,9 +54,8 @@ namespace SaveData
             // An empty message yields a fresh Cell with x and y left at zero, so callers never get
             // null back.
             if ((obj == null)) {
-                Cell newObj3 = new Cell();
-                ProtoBuf.ProtoReader.NoteObject(newObj3, source);
-                obj = newObj3;
+                obj = new Cell();
+                ProtoBuf.ProtoReader.NoteObject(obj, source);
             }
             return obj;
         }
