@@ -219,7 +219,7 @@ namespace SaveData
         /// <summary>
         /// The value is either an existing instance to merge into or null. Reference types go
         /// straight to Read, which creates the instance when given null. Struct and enum keys go
-        /// through the numbered helpers, because unboxing null into a value type would throw. Any
+        /// through the helpers below, because unboxing null into a value type would throw. Any
         /// key without a case returns null.
         /// </summary>
         protected override object Deserialize(int key, object value, ProtoBuf.ProtoReader source)
@@ -232,7 +232,7 @@ namespace SaveData
                 case 2:
                     return Read(((SaveFile)value), source);
                 case 3:
-                    return _3(value, source);
+                    return ReadVector3(value, source);
                 case 4:
                     return Read(((Item)value), source);
                 case 5:
@@ -244,43 +244,43 @@ namespace SaveData
                 case 8:
                     return Read(((SecretEncounter)value), source);
                 case 9:
-                    return _9(value, source);
+                    return ReadStringIntPair(value, source);
                 case 10:
                     return Read(((MonsterEntry)value), source);
                 case 11:
                     return Read(((Achievements)value), source);
                 case 12:
-                    return _12(value, source);
+                    return ReadIntStringPair(value, source);
                 case 13:
                     return Read(((DailyChallenge)value), source);
                 case 14:
-                    return _14(value, source);
+                    return ReadStringStringPair(value, source);
                 case 15:
                     return Read(((Goodies)value), source);
                 case 16:
                     return Read(((ParadoxAccount)value), source);
                 case 17:
-                    return _17(value, source);
+                    return ReadQuestState(value, source);
                 case 18:
                     return Read(((DungeonFloor)value), source);
                 case 19:
-                    return _19(value, source);
+                    return ReadSecretEncounterState(value, source);
                 case 20:
-                    return _20(value, source);
+                    return ReadSubEncounterState(value, source);
                 case 21:
-                    return _21(value, source);
+                    return ReadAchievementPair(value, source);
                 case 22:
-                    return _22(value, source);
+                    return ReadChallengeType(value, source);
                 case 23:
-                    return _23(value, source);
+                    return ReadRewardType(value, source);
                 case 24:
-                    return _24(value, source);
+                    return ReadGoodiePair(value, source);
                 case 25:
                     return Read(((DungeonRoom)value), source);
                 case 26:
-                    return _26(value, source);
+                    return ReadAchievementID(value, source);
                 case 27:
-                    return _27(value, source);
+                    return ReadGoodieSlot(value, source);
                 case 28:
                     return Read(((DungeonEvent)value), source);
                 case 29:
@@ -295,7 +295,7 @@ namespace SaveData
         /// works on a copy of the struct, so the caller must use the returned boxed value; the
         /// object passed in is left unchanged.
         /// </summary>
-        internal static object _3(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadVector3(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((Vector3)obj), reader);
             }
@@ -306,7 +306,7 @@ namespace SaveData
         /// Same null handling for a string-to-int pair. A default pair starts with a null key and
         /// zero value until Read sets them.
         /// </summary>
-        internal static object _9(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadStringIntPair(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((KeyValuePair<string, int>)obj), reader);
             }
@@ -317,14 +317,14 @@ namespace SaveData
         /// Same pattern for an int-to-string pair, starting from zero and null when no value is
         /// passed.
         /// </summary>
-        internal static object _12(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadIntStringPair(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((KeyValuePair<int, string>)obj), reader);
             }
             return Read(new KeyValuePair<int, string>(), reader);
         }
         
-        internal static object _14(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadStringStringPair(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((KeyValuePair<string, string>)obj), reader);
             }
@@ -335,21 +335,21 @@ namespace SaveData
         /// QuestState is handled like the other value types here. With no existing value it starts
         /// from its default, which is the all-zero value for either a struct or an enum.
         /// </summary>
-        internal static object _17(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadQuestState(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((QuestState)obj), reader);
             }
             return Read(new QuestState(), reader);
         }
         
-        internal static object _19(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadSecretEncounterState(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((SecretEncounterState)obj), reader);
             }
             return Read(new SecretEncounterState(), reader);
         }
         
-        internal static object _20(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadSubEncounterState(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((SubEncounterState)obj), reader);
             }
@@ -360,7 +360,7 @@ namespace SaveData
         /// The pair is keyed by AchievementID. A default pair starts with the zero AchievementID
         /// and a count of zero.
         /// </summary>
-        internal static object _21(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadAchievementPair(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((KeyValuePair<AchievementID, int>)obj), reader);
             }
@@ -371,21 +371,21 @@ namespace SaveData
         /// Enum keys are also routed through a helper, since a null object cannot be unboxed. With
         /// no input, Read starts from the enum's zero value.
         /// </summary>
-        internal static object _22(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadChallengeType(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((DailyChallenge.ChallengeType)obj), reader);
             }
             return Read(new DailyChallenge.ChallengeType(), reader);
         }
         
-        internal static object _23(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadRewardType(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((DailyChallenge.RewardType)obj), reader);
             }
             return Read(new DailyChallenge.RewardType(), reader);
         }
         
-        internal static object _24(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadGoodiePair(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((KeyValuePair<GoodieSlot, string>)obj), reader);
             }
@@ -396,7 +396,7 @@ namespace SaveData
         /// Same as the other enum helpers: the zero AchievementID is the starting value when none
         /// is supplied.
         /// </summary>
-        internal static object _26(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadAchievementID(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((AchievementID)obj), reader);
             }
@@ -407,7 +407,7 @@ namespace SaveData
         /// Same as the other enum helpers: the zero GoodieSlot is the starting value when none is
         /// supplied.
         /// </summary>
-        internal static object _27(object obj, ProtoBuf.ProtoReader reader) {
+        internal static object ReadGoodieSlot(object obj, ProtoBuf.ProtoReader reader) {
             if ((obj != null)) {
                 return Read(((GoodieSlot)obj), reader);
             }
